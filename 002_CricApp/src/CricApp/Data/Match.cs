@@ -575,7 +575,7 @@ public class Match
             var ordered = aps.OrderByDescending(f => f.AllPoints).FirstOrDefault();
             if (this.Result != "No Result")
             {
-                ManOfTheMatch = $"{ordered.Player.Name} ({ordered.AllPoints}pts)";
+                ManOfTheMatch = $"MOM: {ordered.Player.Name} ({ordered.AllPoints}pts)";
                 ManOfTheMatchId = ordered.PlayerId;
             }
         }

@@ -50,10 +50,9 @@ namespace CricApp.Data
 					.Where(f => f.InningId == inningId)
 					.Where(q => q.IsSix == true)
 					.Count();
-				Ball outwaliball = Overs.SelectMany(f => f.Balls).Where(f => f.InningId == inningId && f.Out == true).FirstOrDefault();
+				Ball outwaliball = Overs.SelectMany(f => f.Balls).Where(f => f.InningId == inningId && f.Out == true).FirstOrDefault() ?? new Ball();
 				string wktstring = "";
-				// If no ball in this innings is marked out, outwaliball is null. The exception is
-				// caught below and the method returns an empty string.
+				// A batter who is not out gets a blank ball, so the dismissal part stays empty.
 				if (outwaliball.IsBowled == true)
 				{
 					wktstring = "b " + outwaliball.PlayerName;
