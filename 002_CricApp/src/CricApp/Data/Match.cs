@@ -1221,7 +1221,7 @@ public class Match
         }
         else
         {
-            if (OverFinished)
+            if (OverFinished || BattingSide().Players.Count(f => !f.Out) == 1)
             {
                 var highestScorerId = BattingSide().Players.Count(f => !f.Out);
                 if (highestScorerId == 1 && totalRuns == Target - 1)
@@ -1378,7 +1378,7 @@ public class Match
 
                 if (!mplayer.IsNull() && !partner1.IsNull() && !partner2.IsNull())
                 {
-                    if (!ball.IsWide)
+                    if (!ball.IsWide && !ball.Out)
                     {
                         ballCount++;
                     }
