@@ -121,14 +121,15 @@ namespace CricApp.Tests
                 new() { PlayerId = 2, TeamId = 2, GroupId = 1, Name = "Bilal" },
                 new() { PlayerId = 3, TeamId = 1, GroupId = 2, Name = "Chen" },
             };
-            var teams = new List<Team> { new() { Id = 1 }, new() { Id = 2 } };
+            var teams = new List<Team> { new() { Id = 1, TournamentId = 4 }, new() { Id = 2, TournamentId = 5 } };
             using var db = new LiteDatabase(new MemoryStream());
             db.GetCollection<Player>().InsertBulk(players);
             var repo = new PlayerRepo(db, 1);
 
             Assert.Equal(new long[] { 1, 3 }, Team.GetPlayersOfTeam(1, players).Select(p => p.PlayerId));
             Assert.Equal(3, Team.GetPlayersOfTeam(0, players).Count);
-            Assert.Equal(teams, GroupTournament.GetTeamsOfTournament(4, teams));
+            Assert.Equal(new[] { teams[0] }, GroupTournament.GetTeamsOfTournament(4, teams));
+            Assert.Equal(teams, GroupTournament.GetTeamsOfTournament(0, teams));
             Assert.Equal("Asha", repo.FirstOrDefaultX(p => p.GroupId == repo.GroupId && p.TeamId == 1).Name);
             Assert.Null(repo.FirstOrDefaultX(p => p.GroupId == repo.GroupId && p.TeamId == 3));
             Assert.Equal(new long[] { 1, 2 }, repo.WhereX(p => p.GroupId == 1).Select(p => p.PlayerId).OrderBy(id => id));

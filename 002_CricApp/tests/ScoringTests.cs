@@ -19,6 +19,7 @@ namespace CricApp.Tests
             Assert.Equal(6, m.BattingSide().TeamTotal());
             Assert.Equal(Tuple.Create(0, 3, false), m.BowlingSide().TeamOvers());
             Assert.True(m.Get(12).Out);
+            Assert.Equal(1, m.Get(12).OutPosition);
             Assert.Equal(13, m.Striker());
         }
 

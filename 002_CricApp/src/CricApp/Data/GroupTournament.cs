@@ -25,7 +25,7 @@ namespace CricApp.Data
         /// </summary>
         public static List<Team> GetTeamsOfTournament(long TournamentId, List<Team> teams)
         {
-            return teams.Where(f => TournamentId == 0 || TournamentId > 0).ToList();
+            return teams.Where(f => TournamentId == 0 || (TournamentId > 0 && f.TournamentId == TournamentId)).ToList();
 
         }
         /// <summary>

@@ -154,7 +154,7 @@ public class Match
                     {
                         Player.BatPoints += 13;
                     }
-                    else if (SR >= 600.00m)
+                    else if (SR > 549.99m)
                     {
                         Player.BatPoints += 14;
                     }
@@ -427,7 +427,7 @@ public class Match
                     {
                         Player.BatPoints += 12;
                     }
-                    else if (SR >= 600.00m)
+                    else if (SR > 549.99m)
                     {
                         Player.BatPoints += 13;
                     }
@@ -648,7 +648,7 @@ public class Match
                     {
                         Player.BatPoints += 11;
                     }
-                    else if (SR >= 600.00m)
+                    else if (SR > 549.99m)
                     {
                         Player.BatPoints += 12;
                     }

@@ -36,7 +36,7 @@ namespace CricApp.Data
 				int Runs = Overs.SelectMany(f => f.Balls)
 					.Where(f => f.InningId == inningId)
 					.Where(f => f.IsBat == true)
-					.Sum(q => q.Runs);
+					.Sum(q => q.BatRun);
 				// Wides and sub balls are not counted as balls faced.
 				int Balls = Overs.SelectMany(f => f.Balls)
 					.Where(f => f.InningId == inningId)
@@ -190,6 +190,7 @@ namespace CricApp.Data
 		public bool IsBatting { get; set; }
 		public string InningId { get; set; }
 		public int Penalty { get; set; }
+		public long TournamentId { get; set; }
 
 		/// <summary>
 		/// A TeamId of 0 returns every player.
@@ -256,9 +257,9 @@ namespace CricApp.Data
 			over.Balls = over.Balls ?? new List<Ball>();
 			over.Balls.Add(ball);
 			player.Out = ball.Out;
-			// OutPosition is one more than the number of players already out, or 0 when nobody is
-			// out yet.
-			player.OutPosition = Players.Any(f => f.Out == true) ? Players.Count(f => f.Out == true) + 1 : 0;
+			// OutPosition is one more than the number of other players already out, or 0 when nobody
+			// is out yet.
+			player.OutPosition = Players.Any(f => f.Out == true) ? Players.Count(f => f.Out == true && f != player) + 1 : 0;
 
 			// Returns true when the batters cross an odd number of times. Odd runs do it, and so
 			// does an even Extra above the automatic 1, since Extra - 1 is what was actually run.
