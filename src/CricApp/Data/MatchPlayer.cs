@@ -204,7 +204,7 @@ namespace CricApp.Data
 		public int TeamTotal() =>
 			 (Players
 			 .Where(q => !q.Overs.IsNull())
-			 .SelectMany(f => f.Overs.Select(o => new e<Over, MatchPlayer>(o, f))).Where(q => q.o.Balls.Any(b => b.BatPlayerId == q.f.PlayerId))
+			 .SelectMany(f => f.Overs.Select(o => new { o, f })).Where(q => q.o.Balls.Any(b => b.BatPlayerId == q.f.PlayerId))
 			 .SelectMany(f => f.o.Balls).ToList().Sum(q => q.Runs + q.Extra)) + this.Penalty;
 
 		public bool LastBallFinished { get; set; }
