@@ -116,7 +116,7 @@ public class Match
                     }
                     else if (SR <= 99.99m)
                     {
-                        Player.BatPoints += ((0));
+                        Player.BatPoints += 0;
                     }
                     else if (SR <= 149.99m)
                     {
@@ -199,7 +199,7 @@ public class Match
                     {
                         // Call the function to find a chain of 3 balls with f.Out
                         var foundBalls = nonWidesAndNoBalls.FindConsecutiveGroups(f => f.Out && !f.IsRunout, 3).FirstOrDefault();
-                        if (!foundBalls.IsNotNull())
+                        if (foundBalls.IsNull())
                         {
                             break; // No more chains of 3 found
                         }
@@ -219,7 +219,7 @@ public class Match
                     // Economy is runs per legal ball times 6. For example, 12 runs off 9 legal
                     // balls gives 8.0, which is in the +5 band. With no legal balls the economy is
                     // 0, which lands in the best band.
-                    var ER = validBalls > 0 ? ((decimal)bowlBalls.Sum(f => f.BowlRun) / validBalls) * 6 : 0;
+                    var ER = validBalls > 0 ? (bowlBalls.Sum(f => f.BowlRun) / validBalls) * 6 : 0;
                     if (ER <= 1.9900m)
                     {
                         Player.BowlPoints += 15;
@@ -385,7 +385,7 @@ public class Match
                     decimal SR = ((decimal)batBalls.Sum(f => f.BatRun) / batBalls.Count()) * 100;
                     if (SR <= 49.99m)
                     {
-                        Player.BatPoints += ((0));
+                        Player.BatPoints += 0;
                     }
                     else if (SR <= 99.99m)
                     {
@@ -464,7 +464,7 @@ public class Match
                     {
                         // Call the function to find a chain of 3 balls with f.Out
                         var foundBalls = nonWidesAndNoBalls.FindConsecutiveGroups(f => f.Out && !f.IsRunout, 3).FirstOrDefault();
-                        if (!foundBalls.IsNotNull())
+                        if (foundBalls.IsNull())
                         {
                             break; // No more chains of 3 found
                         }
@@ -478,14 +478,14 @@ public class Match
                     Player.BowlPoints += (hatrickCount * 35);
 
                     var validBalls = (decimal)bowlBalls.Count(f => !f.IsWide && !f.IsNo);
-                    var ER = validBalls > 0 ? ((decimal)bowlBalls.Sum(f => f.BowlRun) / validBalls) * 6 : 0;
+                    var ER = validBalls > 0 ? (bowlBalls.Sum(f => f.BowlRun) / validBalls) * 6 : 0;
                     if (ER <= 1.9900m)
                     {
                         Player.BowlPoints += 10;
                     }
                     else if (ER <= 5.9900m)
                     {
-                        Player.BowlPoints += ((8));
+                        Player.BowlPoints += 8;
                     }
                     else if (ER <= 9.9900m)
                     {
@@ -606,7 +606,7 @@ public class Match
                     decimal SR = ((decimal)batBalls.Sum(f => f.BatRun + f.Extra) / batBalls.Count()) * 100;
                     if (SR <= 49.99m)
                     {
-                        Player.BatPoints += ((0));
+                        Player.BatPoints += 0;
                     }
                     else if (SR <= 99.99m)
                     {
@@ -685,7 +685,7 @@ public class Match
                     {
                         // Call the function to find a chain of 3 balls with f.Out
                         var foundBalls = nonWidesAndNoBalls.FindConsecutiveGroups(f => f.Out && !f.IsRunout, 3).FirstOrDefault();
-                        if (!foundBalls.IsNotNull())
+                        if (foundBalls.IsNull())
                         {
                             break; // No more chains of 3 found
                         }
@@ -699,14 +699,14 @@ public class Match
                     Player.BowlPoints += (hatrickCount * 30);
 
                     var validBalls = (decimal)bowlBalls.Count(f => !f.IsWide && !f.IsNo);
-                    var ER = validBalls > 0 ? ((decimal)bowlBalls.Sum(f => f.BowlRun) / validBalls) * 6 : 0;
+                    var ER = validBalls > 0 ? (bowlBalls.Sum(f => f.BowlRun) / validBalls) * 6 : 0;
                     if (ER <= 1.9900m)
                     {
                         Player.BowlPoints += 5;
                     }
                     else if (ER <= 5.9900m)
                     {
-                        Player.BowlPoints += ((3));
+                        Player.BowlPoints += 3;
                     }
                     else if (ER <= 9.9900m)
                     {
@@ -1022,14 +1022,14 @@ public class Match
             // Unless all batters but one are out, the most recently selected incoming batter is
             // unpicked (position 0), as long as more than two batters hold a position.
             var didBatsmanFin = BattingSide().Players.Count(f => f.Out) == BattingSide().Players.Count - 1;
-            var highMindedOnePlayerId = BattingSide().Players.OrderByDescending(q => q.PlayingPosition).FirstOrDefault();
+            var highestPositioned = BattingSide().Players.OrderByDescending(q => q.PlayingPosition).FirstOrDefault();
             if (!didBatsmanFin)
             {
-                if (highMindedOnePlayerId.PlayerId != Player.PlayerId)
+                if (highestPositioned.PlayerId != Player.PlayerId)
                 {
                     if (BattingSide().Players.Count(f => f.PlayingPosition > 0) > 2)
                     {
-                        highMindedOnePlayerId.PlayingPosition = 0;
+                        highestPositioned.PlayingPosition = 0;
                     }
                 }
             }
@@ -1053,12 +1053,12 @@ public class Match
         {
             MatchPlayer outPlayer = BattingSide().Players.FirstOrDefault(d => d.PlayerId == LastBall.RunOutBall.BatPlayerId);
             var didBatsmanFin = BattingSide().Players.Count(f => f.Out) == BattingSide().Players.Count - 1;
-            var highMindedOnePlayerId = BattingSide().Players.OrderByDescending(q => q.PlayingPosition).FirstOrDefault();
+            var highestPositioned = BattingSide().Players.OrderByDescending(q => q.PlayingPosition).FirstOrDefault();
             if (!didBatsmanFin)
             {
-                if (highMindedOnePlayerId.PlayerId != outPlayer.PlayerId)
+                if (highestPositioned.PlayerId != outPlayer.PlayerId)
                 {
-                    highMindedOnePlayerId.PlayingPosition = 0;
+                    highestPositioned.PlayingPosition = 0;
                 }
             }
 
@@ -1083,13 +1083,13 @@ public class Match
             Player.Striker = true;
         }
 
-        var Over = Player.Overs.FirstOrDefault(d => d.Id == LastBall.OverId);
-        var Over2 = bowler.Overs.FirstOrDefault(d => d.Id == LastBall.OverId);
+        var batterOver = Player.Overs.FirstOrDefault(d => d.Id == LastBall.OverId);
+        var bowlerOver = bowler.Overs.FirstOrDefault(d => d.Id == LastBall.OverId);
         // If the over is still open and this was its only ball, the bowler is taken off, and the
         // previous ball's bowler (sequence - 2) is made current again.
-        if (!Over2.Completed)
+        if (!bowlerOver.Completed)
         {
-            if (Over2.Balls.Count == 1)
+            if (bowlerOver.Balls.Count == 1)
             {
                 bowler.AmBalling = false;
                 if (bowler.Overs.Count == 1)
@@ -1109,8 +1109,8 @@ public class Match
         {
             // Undoing the last ball of a completed over reopens it for both the batter and the
             // bowler, and the bowler becomes current again.
-            Over2.Completed = false;
-            Over.Completed = false;
+            bowlerOver.Completed = false;
+            batterOver.Completed = false;
             BowlingSide().Players.ToList().ForEach(f =>
             {
                 f.AmBalling = false;
@@ -1123,17 +1123,17 @@ public class Match
 
         // The ball is removed from both copies: the batter's over and the bowler's over. Overs
         // left empty are then dropped.
-        Over.Balls.Remove(LastBall);
-        Over2.Balls.RemoveAll(q => q.BallSequence == LastBall.BallSequence);
+        batterOver.Balls.Remove(LastBall);
+        bowlerOver.Balls.RemoveAll(q => q.BallSequence == LastBall.BallSequence);
         MatchBallSeq--;
-        if (Over2.Balls.Count == 0)
+        if (bowlerOver.Balls.Count == 0)
         {
-            bowler.Overs.Remove(Over2);
+            bowler.Overs.Remove(bowlerOver);
         }
 
-        if (Over.Balls.Count == 0)
+        if (batterOver.Balls.Count == 0)
         {
-            Player.Overs.Remove(Over);
+            Player.Overs.Remove(batterOver);
         }
 
 
@@ -1223,8 +1223,8 @@ public class Match
         {
             if (OverFinished || BattingSide().Players.Count(f => !f.Out) == 1)
             {
-                var highestScorerId = BattingSide().Players.Count(f => !f.Out);
-                if (highestScorerId == 1 && totalRuns == Target - 1)
+                var notOutCount = BattingSide().Players.Count(f => !f.Out);
+                if (notOutCount == 1 && totalRuns == Target - 1)
                 {
                     return $"Match Tied";
                 }
@@ -1261,13 +1261,13 @@ public class Match
 
     public List<Ball> GetMatchBalls()
     {
-        List<Ball> atBallList = BattingSide().Players.Where(f => f.Overs != null).SelectMany(f => f.Overs).SelectMany(f => f.Balls).ToList();
-        List<Ball> dBallList = BowlingSide().Players.Where(f => f.Overs != null).SelectMany(f => f.Overs).SelectMany(f => f.Balls).ToList();
-        atBallList.AddRange(dBallList);
+        List<Ball> battingSideBalls = BattingSide().Players.Where(f => f.Overs != null).SelectMany(f => f.Overs).SelectMany(f => f.Balls).ToList();
+        List<Ball> bowlingSideBalls = BowlingSide().Players.Where(f => f.Overs != null).SelectMany(f => f.Overs).SelectMany(f => f.Balls).ToList();
+        battingSideBalls.AddRange(bowlingSideBalls);
         List<Ball> lsToUpdate = new();
         // Each ball is stored under both sides, so the balls are deduplicated by BallSequence and
         // the first copy is used.
-        atBallList.GroupBy(f => f.BallSequence).ToList().ForEach(b =>
+        battingSideBalls.GroupBy(f => f.BallSequence).ToList().ForEach(b =>
         {
             var ball = b.FirstOrDefault();
             Ball.AddFields(ball, this);
