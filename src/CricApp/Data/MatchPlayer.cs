@@ -216,12 +216,11 @@ namespace CricApp.Data
 			// onto a batter's list for PerformRuns is not counted twice.
 			var allballs = Players.Where(q => !q.Overs.IsNull()).SelectMany(p => p.Overs.SelectMany(o => o.Balls.Where(b => b.PlayerId == p.PlayerId)));
 			var LastBall = allballs.OrderByDescending(f => f.BallSequence).FirstOrDefault();
-			var ValidBallsBalls = allballs.Where(q => q.IsWide == false && q.IsNo == false && q.IsSubBall == false).Count();
-			var balls = allballs.Count();
+			var validBalls = allballs.Where(q => q.IsWide == false && q.IsNo == false && q.IsSubBall == false).Count();
 			// Only legal balls count toward overs. Example: 14 legal balls give 2 completed overs
 			// and 2 balls into the third.
-			int completedovers = (ValidBallsBalls) / 6;
-			int ballinover = ValidBallsBalls - (6 * completedovers);
+			int completedovers = validBalls / 6;
+			int ballinover = validBalls - (6 * completedovers);
 
 			bool overcompleted = false;
 
@@ -229,9 +228,9 @@ namespace CricApp.Data
 			{
 				// Finds the over that holds the last ball by reference identity, so it has to be
 				// the same object stored in a player's Overs, not a copy.
-				var overobj = Players.FirstOrDefault(q => q.PlayerId == LastBall.PlayerId && q.Overs.IsNull() == false && q.Overs.Any(f => f.Balls.Any(b => (object)b == (object)LastBall))).Overs.FirstOrDefault(f => f.Id == LastBall.OverId);
+				var overobj = Players.FirstOrDefault(q => q.PlayerId == LastBall.PlayerId && q.Overs.IsNull() == false && q.Overs.Any(f => f.Balls.Any(b => b == LastBall))).Overs.FirstOrDefault(f => f.Id == LastBall.OverId);
 				// If only no ball extra is there then it may not come as a over finished. so do not count that.
-				overcompleted = ((ValidBallsBalls % 6) == 0) && overobj.Balls.Where(q => q.IsWide == false && q.IsNo == false && q.IsSubBall == false).Count() != 0;
+				overcompleted = ((validBalls % 6) == 0) && overobj.Balls.Where(q => q.IsWide == false && q.IsNo == false && q.IsSubBall == false).Count() != 0;
 			}
 
 			return new Tuple<int, int, bool>(completedovers, ballinover, overcompleted);
@@ -313,7 +312,7 @@ namespace CricApp.Data
 			}
 			// These must run after Runs and Extra are final, because both read them.
 			computeBatRuns(ball);
-			computerBowlRun(ball);
+			computeBowlRun(ball);
 
 			// A no ball cannot produce any of these dismissals. Run outs are not set here.
 			ball.IsBowled = ball.IsNo == false && outstring == "Bowled";
@@ -324,8 +323,7 @@ namespace CricApp.Data
 			ball.Out = ball.IsBowled || ball.IsCatch || ball.IsHitWkt || ball.IsLBW || ball.IsStumped;
 			over.Balls.Add(ball);
 			// The over is closed once the team's legal-ball count reaches a multiple of 6.
-			var TeamOverss = TeamOvers();
-			if (TeamOverss.Item3)
+			if (TeamOvers().Item3)
 			{
 				over.Completed = true;
 				player.AmBalling = false;
@@ -354,7 +352,7 @@ namespace CricApp.Data
 				ball.BatRun = ball.IsBat ? ball.Runs : 0;
 			}
 		}
-		private void computerBowlRun(Ball ball)
+		private void computeBowlRun(Ball ball)
 		{
 			// A no ball always costs the bowler at least its 1 extra. Byes and leg byes off it add
 			// nothing more.
