@@ -63,7 +63,7 @@ public class Match
                 // false instead of an error.
                 return MatchNumber != -22 ? BowlingSide().TeamOvers().Item1 == OverCount : false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

@@ -79,7 +79,7 @@ namespace CricApp.Data
 				}
 				return string.Format("{0} {1} ({2}b {3}x4s {4}x6s) ", wktstring, Runs, Balls, Fours, Sixs);
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				return "";
 			}
